@@ -113,10 +113,9 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
         private static string GetCacheKey(Uri uri)
         {
             var key = uri.AbsolutePath.TrimStart('/');
-            // Example: "/themes/blue.thmx" becomes "themes_blue.xaml". The extension text is
-            // replaced wherever it appears in the path, not just at the end.
-            return key
-                .Replace(Path.GetExtension(key), ".xaml")
+            // Example: "/themes/blue.thmx" becomes "themes_blue.xaml"; a path with no extension
+            // gets ".xaml" added.
+            return Path.ChangeExtension(key, ".xaml")
                 .Replace('/', '_');
         }
 

@@ -52,6 +52,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
             XmlNamespaceManager mgr = new XmlNamespaceManager(nt);
             mgr.AddNamespace("a", ThmxNamespace);
             XDocument _thmx = XDocument.Load(thmx.Stream);
+            thmx.Stream.Close();
             // The loaded document is turned back into text and parsed again, which yields an
             // independent copy of the tree.
             XDocument xDoc = XDocument.Parse(_thmx.ToString());

@@ -32,7 +32,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
         public ThmxAsyncResult(AsyncCallback callback)
         {
             // The handle starts unsignalled and is set only once the result becomes completed.
-            this.AsyncWaitHandle = new AutoResetEvent(false);
+            this.AsyncWaitHandle = new ManualResetEvent(false);
             this._callback = callback;
         }
 
@@ -84,7 +84,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
                 this._isCompleted = value;
                 if (this._isCompleted)
                 {
-                    ((AutoResetEvent)this.AsyncWaitHandle).Set();
+                    ((ManualResetEvent)this.AsyncWaitHandle).Set();
                     // The handle is set before the callback runs, so waiters are already released
                     // when the callback starts. The callback is invoked without a null check, so a
                     // callback must be supplied.

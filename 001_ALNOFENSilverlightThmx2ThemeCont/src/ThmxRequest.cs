@@ -135,13 +135,26 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
 				{
 					//failed to download
 					OnDownloadFailed();
-					// The result then stays incomplete and has no response.
+					// The result completes with no response, so EndGetResponse returns null.
+					asyncResult.IsCompleted = true;
 					return;
 				}
 
 				ThemeConverter converter = new ThemeConverter();
 				Stream result = response.GetResponseStream();
-				var xamlResult = converter.ConvertTheme(result);
+				string xamlResult;
+				try
+				{
+					xamlResult = converter.ConvertTheme(result);
+				}
+				catch
+				{
+					//not a theme that can be converted: failed like a download
+					result.Close();
+					OnDownloadFailed();
+					asyncResult.IsCompleted = true;
+					return;
+				}
 				result.Close();
 				
 				//try to save this to the cache

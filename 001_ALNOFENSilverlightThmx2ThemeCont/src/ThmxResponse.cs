@@ -76,7 +76,8 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
         /// </summary>
         public override void Close()
         {
-            this._stream.Close();
+            if (this._stream != null)
+                this._stream.Close();
         }
 
         /// <summary>

@@ -145,7 +145,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
             this._needsCacheIncrease = false;
 
             // only convert if its a THMX theme
-            if (Path.GetExtension(newValue.OriginalString).Equals(".thmx",
+            if (newValue != null && Path.GetExtension(newValue.OriginalString).Equals(".thmx",
                 StringComparison.OrdinalIgnoreCase))
             {
                 // The Loading state is shown before the rewrite, so it is visible while the thmx
@@ -197,10 +197,10 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
                 }
                 else if (newValue.Scheme != ThmxLoader.THMX_SCHEME)
                 {
-                    // The whole Uri is lowercased and every "http" is replaced, so "https" becomes
-                    // "thmxs" and the path text also changes.
-                    themeUri = new Uri(newValue.ToString().ToLower().Replace(
-                        "http", ThmxLoader.THMX_SCHEME));
+                    // Only the scheme is rewritten, so "https" becomes "thmxs" and the path keeps
+                    // its text.
+                    themeUri = new Uri(newValue.Scheme.Replace(
+                        "http", ThmxLoader.THMX_SCHEME) + newValue.ToString().Substring(newValue.Scheme.Length));
                     if (ForceThemeReload)
                     {
                         themeUri = new Uri(themeUri.ToString() + "?forceThemeReload=1");

@@ -95,13 +95,24 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls.Tests
             Assert.Equal("#FF2A7AB0", Values(reloaded, "ThmxButton")[0]);
         }
 
-        [Fact]
-        public void AThemeThatIsNotOnTheServerEndsInDefaultWithNoStyles()
+        [Theory]
+        [InlineData("missing.thmx")]
+        [InlineData("bad.thmx")]
+        public void AThemeThatIsNotOnTheServerOrNotAThemeEndsInDefaultWithNoStyles(string file)
         {
-            ThmxTheme theme = this.Load(new Uri("/_catalogs/theme/missing.thmx", UriKind.Relative));
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "site", "_catalogs", "theme", "bad.thmx"), "not a zip");
+            ThmxTheme theme = this.Load(new Uri("/_catalogs/theme/" + file, UriKind.Relative));
 
             Assert.Empty(theme.Resources);
             Assert.Equal(1, this.requests);
+
+            // The request completes, with no response.
+            WebRequest request = WebRequest.Create(theme.ThemeUri);
+            ManualResetEventSlim completed = new ManualResetEventSlim();
+            WebResponse response = null;
+            request.BeginGetResponse(result => { response = request.EndGetResponse(result); completed.Set(); }, null);
+            Assert.True(completed.Wait(Timeout));
+            Assert.Null(response);
         }
 
         [Fact]

@@ -20,18 +20,23 @@ namespace System.Windows.Controls.Theming
         }
 
         /// <summary>
-        /// Requests the theme, relative to the xap when newValue is relative; a request that never completes
-        /// leaves the Resources as they were.
+        /// Requests the theme, relative to the xap when newValue is relative; no Uri, or a request that never
+        /// completes or gives no response, leaves the Resources as they were.
         /// </summary>
         protected virtual void OnThemeUriPropertyChanged(Uri oldValue, Uri newValue)
         {
+            if (newValue == null)
+                return;
             Uri uri = newValue.IsAbsoluteUri ? newValue : new Uri(Application.Current.Host.Source, newValue);
             WebRequest request = WebRequest.Create(uri);
             // The response is read on the UI thread, to which the styles it gives belong.
             request.BeginGetResponse(result => this.Dispatcher.BeginInvoke(() =>
             {
                 XDocument xaml;
-                using (Stream stream = request.EndGetResponse(result).GetResponseStream())
+                WebResponse response = request.EndGetResponse(result);
+                if (response == null)
+                    return;
+                using (Stream stream = response.GetResponseStream())
                     xaml = XDocument.Load(stream);
                 ResourceDictionary resources = new ResourceDictionary();
                 foreach (XElement element in xaml.Root.Elements().Where(e => e.Name.LocalName == "Style"))
