@@ -45,12 +45,12 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls.Extensions
 		{
 			// Starts at the parent and follows Parent links; returns null if no theme encloses the
 			// element.
-			var xaml = element.Parent as FrameworkElement;
-			while (xaml != null && !(xaml is ThmxTheme))
+			var parent = element.Parent as FrameworkElement;
+			while (parent != null && !(parent is ThmxTheme))
 			{
-				xaml = xaml.Parent as FrameworkElement;
+				parent = parent.Parent as FrameworkElement;
 			}
-			return xaml as ThmxTheme;
+			return parent as ThmxTheme;
 		}
 	}
 }
