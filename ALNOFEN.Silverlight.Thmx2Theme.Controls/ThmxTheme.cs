@@ -51,11 +51,11 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            ButtonBase cmdCacheIncrease = this.GetTemplateChild
+            ButtonBase cmdCacheButton = this.GetTemplateChild
                 ("CacheIncreaseButton") as ButtonBase;
-            if (cmdCacheIncrease != null)
+            if (cmdCacheButton != null)
             {
-                cmdCacheIncrease.Click += (s, e) =>
+                cmdCacheButton.Click += (s, e) =>
                 {
                     using (IsolatedStorageFile isolatedStorage =
                         IsolatedStorageFile.GetUserStoreForApplication())
@@ -79,10 +79,10 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
                 };
             }
 
-            cmdCacheIncrease = this.GetTemplateChild("CacheCleanButton") as ButtonBase;
-            if (cmdCacheIncrease != null)
+            cmdCacheButton = this.GetTemplateChild("CacheCleanButton") as ButtonBase;
+            if (cmdCacheButton != null)
             {
-                cmdCacheIncrease.Click += (s, e) =>
+                cmdCacheButton.Click += (s, e) =>
                 {
                     if (MessageBox.Show("Are you sure you want to clear the cache?", "Are you sure?", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
@@ -135,7 +135,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
         }
 
         ///<summary>
-        ///Handles changes to the ThemeUri DependancyProperty.
+        ///Handles changes to the ThemeUri DependencyProperty.
         ///</summary>
         ///<param name="oldValue">Old Uri value</param>
         ///<param name="newValue">New Uri value</param>
@@ -176,9 +176,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
                         // "/app/ClientBin/", so the theme resolves next to the xap.
                         if (slashIndex >= 0)
                             relBase = Application.Current.Host.Source.AbsolutePath
-                                .Substring(0,
-                                    Application.Current.Host.Source
-                                        .AbsolutePath.LastIndexOf('/')) + "/";
+                                .Substring(0, slashIndex) + "/";
 
                         themeUri = new Uri(string.Format("{0}://{1}:{2}{3}{4}",
                             ThmxLoader.THMX_SCHEME,
