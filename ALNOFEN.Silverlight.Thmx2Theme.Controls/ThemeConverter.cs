@@ -5,7 +5,6 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
     using System.Linq;
     using System.Windows;
     using System.Windows.Resources;
-    using System.Xml;
     using System.Xml.Linq;
 
     /// <summary>
@@ -30,7 +29,7 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
             // namespace plus the file name or the stream will be null.
             stmTemplate = this.GetType().Assembly
                 .GetManifestResourceStream("ALNOFEN.Silverlight.Thmx2Theme.Controls.theme_template.xml");
-            rTemplate = new System.IO.StreamReader(stmTemplate);
+            rTemplate = new StreamReader(stmTemplate);
             this._template = rTemplate.ReadToEnd();
             stmTemplate.Close();
         }
@@ -48,14 +47,11 @@ namespace ALNOFEN.Silverlight.Thmx2Theme.Controls
             // The thmx file is opened as a zip package, and only the theme part inside it at
             // ThmxThemeUri is read.
             var thmx = Application.GetResourceStream(info, new Uri(ThmxThemeUri, UriKind.Relative));
-            NameTable nt = new NameTable();
-            XmlNamespaceManager mgr = new XmlNamespaceManager(nt);
-            mgr.AddNamespace("a", ThmxNamespace);
-            XDocument _thmx = XDocument.Load(thmx.Stream);
+            XDocument thmxDoc = XDocument.Load(thmx.Stream);
             thmx.Stream.Close();
             // The loaded document is turned back into text and parsed again, which yields an
             // independent copy of the tree.
-            XDocument xDoc = XDocument.Parse(_thmx.ToString());
+            XDocument xDoc = XDocument.Parse(thmxDoc.ToString());
 
             string thmx_dk1RGB, thmx_dk2RGB, thmx_lt1RGB, thmx_lt2RGB,
                 thmx_a1RGB, thmx_a2RGB, thmx_a3RGB, thmx_a4RGB, thmx_a5RGB,
